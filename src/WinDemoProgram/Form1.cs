@@ -1368,18 +1368,24 @@ namespace WinDemoProgram
 			XmlTextWriter writer=new XmlTextWriter(ProfileName,null);
 			writer.Formatting=Formatting.Indented;
 			doc.Save(writer);
+			writer.Close();
 		}
 
 		private void Form1_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 			// Set first so status text from a still-running conversion goes only to the log.
 			IsClosing=true;
-			if (!NoSave)
+			// Under Mono, Close and Application.Exit called from the conversion thread raise
+			// Closing on two threads at once; the lock keeps the two saves from overlapping.
+			lock (SaveControls)
 			{
-				if (ConfigFile)
-					SaveToFile();
-				else
-					SaveToReg();
+				if (!NoSave)
+				{
+					if (ConfigFile)
+						SaveToFile();
+					else
+						SaveToReg();
+				}
 			}
 		}
 

@@ -102,6 +102,19 @@ namespace WinDemoProgram
 
 		}
 		#endregion
+		/// <summary>
+		/// Closed by the user, the log is only hidden, so it opens again with its entries.
+		/// </summary>
+		protected override void OnFormClosing(FormClosingEventArgs e)
+		{
+			if (e.CloseReason==CloseReason.UserClosing)
+			{
+				e.Cancel=true;
+				Hide();
+			}
+			base.OnFormClosing(e);
+		}
+
 		public void AddEntry(string text)
 		{
 			// The text box shows at most 75 characters plus "..." per entry, while the status bar
