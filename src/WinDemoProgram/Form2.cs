@@ -68,7 +68,7 @@ namespace WinDemoProgram
 			// statusBarPanel
 			// 
 			this.statusBarPanel.Icon = ((System.Drawing.Icon)(resources.GetObject("statusBarPanel.Icon")));
-			this.statusBarPanel.Style = System.Windows.Forms.StatusBarPanelStyle.OwnerDraw;
+			this.statusBarPanel.Style = System.Windows.Forms.StatusBarPanelStyle.Text;
 			this.statusBarPanel.Width = 480;
 			// 
 			// textBox1
@@ -120,7 +120,7 @@ namespace WinDemoProgram
 			// The text box shows at most 75 characters plus "..." per entry, while the status bar
 			// gets the full text. A 100-character message shows its first 75.
 			textBox1.Text+=(text.Length>75?text.Substring(0,75)+"...":text)+"\r\n";
-			statusBar1.Text=text;
+			statusBarPanel.Text=text;
 		}
 	}
 }

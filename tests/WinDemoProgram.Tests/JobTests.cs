@@ -347,6 +347,10 @@ namespace WinDemoProgram.Tests
 				// Entries are cut to 75 characters plus "...".
 				((Form2)log).AddEntry(new string('x',100));
 				Assert.EndsWith(new string('x',75)+"...\r\n",Log(form));
+				// The log's status bar shows the whole last message.
+				StatusBarPanel panel=Find<StatusBar>(log,"statusBar1").Panels[0];
+				Assert.Equal(StatusBarPanelStyle.Text,panel.Style);
+				Assert.Equal(new string('x',100),panel.Text);
 			}
 		}
 	}
