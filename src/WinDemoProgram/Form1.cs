@@ -632,8 +632,9 @@ namespace WinDemoProgram
 		}
 
 		/// <summary>
-		/// Probes writability by creating the file and then deleting it. A file already at that
-		/// path is truncated and removed, so conversion always writes a new file.
+		/// Probes writability by creating the file and then deleting it. A writable file already at
+		/// that path is truncated and removed, so conversion always writes a new file; one that
+		/// cannot be written is left as it is.
 		/// </summary>
 		bool TestWritable(string OutputFilename)
 		{
@@ -644,14 +645,14 @@ namespace WinDemoProgram
 				{
 					fs.Close();
 				}
+				if (File.Exists(OutputFilename)) 
+				{
+					File.Delete(OutputFilename);
+				}
 			}
 			catch
 			{
 				on=false;
-			}
-			if (File.Exists(OutputFilename)) 
-			{
-				File.Delete(OutputFilename);
 			}
 			return on;
 		}

@@ -155,6 +155,18 @@ namespace WinDemoProgram.Tests
 				Click(form,"button1");
 				Assert.Equal("Unable to write file: \""+unwritable+"\"!",Status(form));
 				Assert.False(File.Exists(at("w.html")));
+
+				// An existing output that cannot be opened for writing is not deleted (Mono has
+				// already emptied it when it refuses the open).
+				File.WriteAllText(at("locked.html"),"kept");
+				using (new FileStream(at("locked.html"),FileMode.Open,FileAccess.Read,FileShare.None))
+				{
+					Find<TextBox>(form,"infile").Text=at("a.rtf");
+					Find<TextBox>(form,"outfile").Text=at("locked.html");
+					Click(form,"button1");
+				}
+				Assert.Equal("Unable to write file: \""+at("locked.html")+"\"!",Status(form));
+				Assert.True(File.Exists(at("locked.html")));
 			}
 		}
 
