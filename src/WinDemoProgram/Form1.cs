@@ -882,11 +882,11 @@ namespace WinDemoProgram
 			}
 			else
 			{
-				int ind=infile.Text.LastIndexOf(@"\");
+				int ind=infile.Text.LastIndexOfAny(new char[]{'\\','/'});
 				int ost=infile.Text.LastIndexOf(".");
 
-				string pat=infile.Text.Substring(0,ind);
-				string fail=infile.Text.Substring(ind,ost-ind);
+				string pat=infile.Text.Substring(0,ind+1);
+				string fail=infile.Text.Substring(ind+1,ost-ind-1);
 
 				saveFileDialog1.FileName = fail;
 				saveFileDialog1.InitialDirectory = pat;

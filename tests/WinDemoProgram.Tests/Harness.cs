@@ -93,8 +93,8 @@ namespace WinDemoProgram.Tests
 		}
 
 		/// <summary>
-		/// While the returned timer runs, it types name into the next file dialog titled title
-		/// (Mono's dialog: the second combo box is the file name), presses its button, and
+		/// While the returned timer runs, it types name, unless null, into the next file dialog
+		/// titled title (Mono's dialog: the second combo box is the file name), presses its button, and
 		/// presses OK on any message box the dialog raises.
 		/// </summary>
 		public static System.Windows.Forms.Timer AnswerFileDialog(string title,string name)
@@ -114,7 +114,10 @@ namespace WinDemoProgram.Tests
 					else if (dialog.Text==title && !answered)
 					{
 						answered=true;
-						dialog.Controls.OfType<ComboBox>().ElementAt(1).Text=name;
+						if (name!=null)
+						{
+							dialog.Controls.OfType<ComboBox>().ElementAt(1).Text=name;
+						}
 						Press(buttons.First(b=>title.StartsWith(b.Text)));
 					}
 				}

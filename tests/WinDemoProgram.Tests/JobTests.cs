@@ -318,6 +318,20 @@ namespace WinDemoProgram.Tests
 					Find<Button>(form,"button6").PerformClick();
 				}
 				Assert.Equal(Path.Combine(dir,"saved.html"),outfile.Text);
+
+				// Kept as suggested, the name is the input's, in the input's folder; a bare file
+				// name works too.
+				using (AnswerFileDialog("Save As",null))
+				{
+					Find<Button>(form,"button6").PerformClick();
+				}
+				Assert.Equal(Path.Combine(dir,"a.html"),outfile.Text.Replace('\\','/'));
+				infile.Text="b.rtf";
+				using (AnswerFileDialog("Save As",null))
+				{
+					Find<Button>(form,"button6").PerformClick();
+				}
+				Assert.Equal("b.html",Path.GetFileName(outfile.Text));
 			}
 		}
 
