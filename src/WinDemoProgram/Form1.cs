@@ -622,6 +622,7 @@ namespace WinDemoProgram
 			// Conversion runs off the UI thread. BatchParameters reads newThread to tell whether a
 			// run was started.
 			newThread = new System.Threading.Thread(new System.Threading.ThreadStart(ConvertFiles));
+			button1.Enabled=false;
 			newThread.Start();
 			System.Windows.Forms.Application.DoEvents();			
 		}
@@ -668,8 +669,6 @@ namespace WinDemoProgram
 			string OurExtension=GetOutputExtension(false);
 
 			int thisInputFormat=-1;
-
-			button1.Enabled=false;
 
 			// A fresh converter for each run; settings are applied again for every file.
 			InitializeConv();
@@ -767,11 +766,15 @@ namespace WinDemoProgram
 			}
 			ReenableControls();
 
-			// With /close or /batch the program exits once every file has been handled.
+			// With /close or /batch the program exits once every file has been handled. The form
+			// is closed on its own thread.
 			if (ArgClose)
 			{
-				Close();
-				System.Windows.Forms.Application.Exit();
+				Invoke(new MethodInvoker(delegate
+				{
+					Close();
+					System.Windows.Forms.Application.Exit();
+				}));
 			}
 		}
 
@@ -1376,17 +1379,12 @@ namespace WinDemoProgram
 		{
 			// Set first so status text from a still-running conversion goes only to the log.
 			IsClosing=true;
-			// Under Mono, Close and Application.Exit called from the conversion thread raise
-			// Closing on two threads at once; the lock keeps the two saves from overlapping.
-			lock (SaveControls)
+			if (!NoSave)
 			{
-				if (!NoSave)
-				{
-					if (ConfigFile)
-						SaveToFile();
-					else
-						SaveToReg();
-				}
+				if (ConfigFile)
+					SaveToFile();
+				else
+					SaveToReg();
 			}
 		}
 

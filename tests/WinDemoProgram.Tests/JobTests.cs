@@ -174,7 +174,8 @@ namespace WinDemoProgram.Tests
 		public void CommandLine_BatchConvertsWithSwitchesAndExits()
 		{
 			string dir=NewFolder();
-			RunProgram(dir,"a.rtf b.rtf /outformat:1 /ptags /noshellopen /batch");
+			// The form is closed on its own thread, so Mono reports no X11 errors on the way out.
+			Assert.DoesNotContain("X11 Error",RunProgram(dir,"a.rtf b.rtf /outformat:1 /ptags /noshellopen /batch"));
 			foreach (string name in new[]{"a.html","b.html"})
 			{
 				string html=File.ReadAllText(Path.Combine(dir,name));
@@ -236,7 +237,7 @@ namespace WinDemoProgram.Tests
 		public void Settings_XmlFileSavedOnCloseAndRestored()
 		{
 			string dir=NewFolder();
-			// Closing after /run raises Closing twice under Mono; both saves must go through.
+			// Closing after /run saves the profile with no error.
 			Assert.DoesNotContain("IOException",RunProgram(dir,"/conffile:conf.xml a.rtf /outformat:4 /bodyinner /noshellopen /run /close"));
 			Assert.True(File.Exists(Path.Combine(dir,"a.html")));
 
