@@ -1698,6 +1698,7 @@ namespace WinDemoProgram
 						first=true;
 					}
 				}
+				MakeOutFilename();
 			}
 		}
 

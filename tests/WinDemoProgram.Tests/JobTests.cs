@@ -347,6 +347,7 @@ namespace WinDemoProgram.Tests
 				Assert.Equal(DragDropEffects.Copy,enter.Effect);
 				Call(form,"groupBox2_DragDrop",form,new DragEventArgs(rtfs,0,0,0,DragDropEffects.All,DragDropEffects.Copy));
 				Assert.Equal("a.rtf|c.RTF",Find<TextBox>(form,"infile").Text);
+				Assert.Equal("a.html|c.html",Find<TextBox>(form,"outfile").Text);
 
 				DragEventArgs other=new DragEventArgs(new DataObject(DataFormats.FileDrop,new[]{"b.doc"}),0,0,0,DragDropEffects.All,DragDropEffects.Copy);
 				Call(form,"groupBox2_DragEnter",form,other);
