@@ -1257,17 +1257,21 @@ namespace WinDemoProgram
 		/// <summary>
 		/// HKCU\Software\&lt;CompName&gt;\&lt;InternalName&gt;; a non-default profile lives in
 		/// subkey "Profile_&lt;name&gt;". CreateSubKey creates missing keys and throws where
-		/// writing is not permitted.
+		/// writing is not permitted. The caller closes the returned key.
 		/// </summary>
 		private RegistryKey OpenRegKey()
 		{
 			RegistryKey HSW=Registry.CurrentUser.CreateSubKey("Software");
 			RegistryKey HC=HSW.CreateSubKey(CompName);
+			HSW.Close();
 			RegistryKey HP=HC.CreateSubKey(InternalName);
+			HC.Close();
 
 			if (ProfileName!="default")
 			{
+				RegistryKey HD=HP;
 				HP=HP.CreateSubKey("Profile_"+ProfileName);
+				HD.Close();
 			}
 
 			return HP;
@@ -1282,6 +1286,7 @@ namespace WinDemoProgram
 				{
 					SaveProfileControlValue(o,HP);
 				}
+				HP.Close();
 			}
 			catch
 			{
@@ -1491,6 +1496,7 @@ namespace WinDemoProgram
 				{
 				}
 			}
+			HP.Close();
 		}
 
 		/// <summary>
