@@ -501,8 +501,8 @@ namespace WinDemoProgram
 			this.Text = "RTF-to-HTML DLL .Net - SautinSoft Demo";
 			this.Closing += new System.ComponentModel.CancelEventHandler(this.Form1_Closing);
 			this.Load += new System.EventHandler(this.Form1_Load);
-			this.DragDrop += new System.Windows.Forms.DragEventHandler(this.groupBox2_DragDrop);
-			this.DragEnter += new System.Windows.Forms.DragEventHandler(this.groupBox2_DragEnter);
+			this.DragDrop += new System.Windows.Forms.DragEventHandler(this.Form1_DragDrop);
+			this.DragEnter += new System.Windows.Forms.DragEventHandler(this.Form1_DragEnter);
 			this.groupBox1.ResumeLayout(false);
 			this.groupBox2.ResumeLayout(false);
 			((System.ComponentModel.ISupportInitialize)(this.statusBarPanel1)).EndInit();
@@ -1659,7 +1659,7 @@ namespace WinDemoProgram
 			Process.Start(OrderUrl);
 		}
 
-		private void groupBox2_DragEnter(object sender, System.Windows.Forms.DragEventArgs e)
+		private void Form1_DragEnter(object sender, System.Windows.Forms.DragEventArgs e)
 		{
 			e.Effect = DragDropEffects.None; 
 			if(e.Data.GetDataPresent(DataFormats.FileDrop)) 
@@ -1680,7 +1680,7 @@ namespace WinDemoProgram
 				}
 			}
 		}
-		private void groupBox2_DragDrop(object sender, System.Windows.Forms.DragEventArgs e)
+		private void Form1_DragDrop(object sender, System.Windows.Forms.DragEventArgs e)
 		{
 			if(e.Data.GetDataPresent(DataFormats.FileDrop)) 
 			{

@@ -343,14 +343,14 @@ namespace WinDemoProgram.Tests
 			{
 				DataObject rtfs=new DataObject(DataFormats.FileDrop,new[]{"a.rtf","b.doc","c.RTF"});
 				DragEventArgs enter=new DragEventArgs(rtfs,0,0,0,DragDropEffects.All,DragDropEffects.None);
-				Call(form,"groupBox2_DragEnter",form,enter);
+				Call(form,"Form1_DragEnter",form,enter);
 				Assert.Equal(DragDropEffects.Copy,enter.Effect);
-				Call(form,"groupBox2_DragDrop",form,new DragEventArgs(rtfs,0,0,0,DragDropEffects.All,DragDropEffects.Copy));
+				Call(form,"Form1_DragDrop",form,new DragEventArgs(rtfs,0,0,0,DragDropEffects.All,DragDropEffects.Copy));
 				Assert.Equal("a.rtf|c.RTF",Find<TextBox>(form,"infile").Text);
 				Assert.Equal("a.html|c.html",Find<TextBox>(form,"outfile").Text);
 
 				DragEventArgs other=new DragEventArgs(new DataObject(DataFormats.FileDrop,new[]{"b.doc"}),0,0,0,DragDropEffects.All,DragDropEffects.Copy);
-				Call(form,"groupBox2_DragEnter",form,other);
+				Call(form,"Form1_DragEnter",form,other);
 				Assert.Equal(DragDropEffects.None,other.Effect);
 			}
 		}
