@@ -886,13 +886,13 @@ namespace WinDemoProgram
 			else
 			{
 				int ind=infile.Text.LastIndexOfAny(new char[]{'\\','/'});
-				int ost=infile.Text.LastIndexOf(".");
+				int dot=infile.Text.LastIndexOf(".");
 
-				string pat=infile.Text.Substring(0,ind+1);
-				string fail=infile.Text.Substring(ind+1,ost-ind-1);
+				string folder=infile.Text.Substring(0,ind+1);
+				string name=infile.Text.Substring(ind+1,dot-ind-1);
 
-				saveFileDialog1.FileName = fail;
-				saveFileDialog1.InitialDirectory = pat;
+				saveFileDialog1.FileName = name;
+				saveFileDialog1.InitialDirectory = folder;
 			}
 			saveFileDialog1.DefaultExt="*";
 
@@ -1320,36 +1320,36 @@ namespace WinDemoProgram
 			{
 				return;
 			}
-			XmlElement cofi=null;
-			XmlElement ofi=null;
+			XmlElement company=null;
+			XmlElement product=null;
 			XmlElement child=null;
 			
 			foreach (XmlNode n in doc.DocumentElement.ChildNodes)
 			{
 				if (n.Name=="company" && n.Attributes.GetNamedItem("name").Value==CompName)
 				{
-					cofi=n as XmlElement;
+					company=n as XmlElement;
 				}
 			}
-			if (cofi==null)
+			if (company==null)
 			{
-				cofi=doc.CreateElement("company");
-				cofi.SetAttribute("name",CompName);
-				doc.DocumentElement.AppendChild(cofi);
+				company=doc.CreateElement("company");
+				company.SetAttribute("name",CompName);
+				doc.DocumentElement.AppendChild(company);
 			}
 			
-			foreach (XmlNode n in cofi.ChildNodes)
+			foreach (XmlNode n in company.ChildNodes)
 			{
 				if (n.Name=="product" && n.Attributes.GetNamedItem("name").Value==InternalName)
 				{
-					ofi=n as XmlElement;
+					product=n as XmlElement;
 				}
 			}
-			if (ofi==null)
+			if (product==null)
 			{
-				ofi=doc.CreateElement("product");
-				ofi.SetAttribute("name",InternalName);
-				cofi.AppendChild(ofi);
+				product=doc.CreateElement("product");
+				product.SetAttribute("name",InternalName);
+				company.AppendChild(product);
 			}
 			
 			
@@ -1359,7 +1359,7 @@ namespace WinDemoProgram
 			{
 				Control c=o as Control;
 				child=null;
-				foreach (XmlNode cn in ofi.ChildNodes)
+				foreach (XmlNode cn in product.ChildNodes)
 				{
 					if (cn.Name==c.Name)
 					{
@@ -1369,7 +1369,7 @@ namespace WinDemoProgram
 				if (child==null)
 				{
 					child=doc.CreateElement(c.Name);
-					ofi.AppendChild(child);
+					product.AppendChild(child);
 				}
 				child.InnerText=GetControlValue(o).ToString();
 			}
@@ -1509,15 +1509,15 @@ namespace WinDemoProgram
 				XmlDocument doc=new XmlDocument();
 				doc.XmlResolver=null;
 				doc.Load(ProfileName);
-				foreach (XmlNode cofi in doc.DocumentElement.ChildNodes)
+				foreach (XmlNode company in doc.DocumentElement.ChildNodes)
 				{
-					if (cofi.Attributes.GetNamedItem("name").Value==CompName)
+					if (company.Attributes.GetNamedItem("name").Value==CompName)
 					{
-						foreach (XmlNode ofi in cofi.ChildNodes)
+						foreach (XmlNode product in company.ChildNodes)
 						{
-							if (ofi.Attributes.GetNamedItem("name").Value==InternalName)
+							if (product.Attributes.GetNamedItem("name").Value==InternalName)
 							{
-								foreach (XmlNode n in ofi.ChildNodes)
+								foreach (XmlNode n in product.ChildNodes)
 								{
 									foreach (object o in SaveControls)
 									{
