@@ -1146,7 +1146,7 @@ namespace WinDemoProgram
 			{
 				try
 				{
-					ud.Value=(int)Convert.ToInt32(v);
+					ud.Value=Convert.ToInt32(v);
 				}
 				catch
 				{
@@ -1226,7 +1226,7 @@ namespace WinDemoProgram
 			{
 				return ud.Value;
 			}
-			return (object)"dummy";
+			return "dummy";
 
 		}
 
@@ -1741,7 +1741,7 @@ namespace WinDemoProgram
 					foreach (string test in inps)
 					{
 						if (s.Substring(0,test.Length)==test)
-							return inps.GetValue(0).Equals(test)?0:1;
+							return inps[0]==test?0:1;
 					}
 				}
 			}
@@ -1826,8 +1826,6 @@ namespace WinDemoProgram
 		/// <returns></returns>
 		int ApplySettings(string OurExtension,string OutputFilename, string OutputDir)
 		{
-			int res=0;
-
 			Conv.ImageStyle.IncludeImageInHtml=imginhtml.Checked;
 			Conv.ImageStyle.PreserveImages=!noimages.Checked;
 			
@@ -1859,7 +1857,7 @@ namespace WinDemoProgram
 					break;
 			}
 
-			return res;
+			return 0;
 		}
 
 		private string GetOutputExtension(bool uppercase)
