@@ -22,7 +22,6 @@ namespace WinDemoProgram
 		private System.Windows.Forms.Button button1;
 		
 		//For convert in new Thread
-		private string oki;
 		private System.Threading.Thread newThread;
 
 		private System.Windows.Forms.Button button5;
@@ -581,7 +580,7 @@ namespace WinDemoProgram
 			{
 				// While closing, only the log receives the text.
 				if (!IsClosing)
-					statusBar1.Panels[0].Text = text;
+					statusBarPanel1.Text = text;
 			}
 			Log.AddEntry(text);
 		}
@@ -639,7 +638,7 @@ namespace WinDemoProgram
 		/// </summary>
 		bool TestWritable(string OutputFilename)
 		{
-			bool on=true;
+			bool writable=true;
 			try
 			{
 				using(FileStream fs=File.Create(OutputFilename))
@@ -653,9 +652,9 @@ namespace WinDemoProgram
 			}
 			catch
 			{
-				on=false;
+				writable=false;
 			}
-			return on;
+			return writable;
 		}
 
 		void ConvertFiles()
@@ -1072,12 +1071,12 @@ namespace WinDemoProgram
 				}
 			}
             
-			int[] colo=new int[4];
+			int[] argb=new int[4];
 			// if only three values, alpha is defaulted to fully opaque - 255
 			int move=0;
 			if (sa.Length<4)
 			{
-				colo[0]=255;
+				argb[0]=255;
 				move=1;
 			}
 
@@ -1087,13 +1086,13 @@ namespace WinDemoProgram
 			{
 				try
 				{
-					colo[i]= Convert.ToInt32(sa[i-move]);
+					argb[i]= Convert.ToInt32(sa[i-move]);
 				}
 				catch
 				{
 				}
 			}
-			return Color.FromArgb(colo[0],colo[1],colo[2],colo[3]);
+			return Color.FromArgb(argb[0],argb[1],argb[2],argb[3]);
 		}
 
 		/// <summary>
